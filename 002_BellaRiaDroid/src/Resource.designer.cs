@@ -1,0 +1,17 @@
+#pragma warning disable 1591
+
+namespace BellaRia.Droid {
+	
+	
+	/// <summary>
+	///  Contém referências a todos os recursos gerados
+	/// </summary>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.1.111")]
+	public partial class Resource {
+		
+		static Resource() {
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+		
+	}
+}

@@ -9,7 +9,7 @@ using BellaRia.API.Entita;
 using Xamarin.Essentials;
 using Plugin.DeviceInfo;
 using System.Diagnostics;
-using PCLCrypto;
+using Device = Xamarin.Forms.Device;
 
 
 

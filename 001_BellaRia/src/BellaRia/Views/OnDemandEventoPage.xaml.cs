@@ -2,13 +2,12 @@ using BellaRia.API;
 using BellaRia.Services;
 using VelleVelLib.Entita;
 using VelleVelLib.Response;
-using FFImageLoading.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
-using Xamarin.Forms.Markup;
+using Device = Xamarin.Forms.Device;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;

@@ -7,6 +7,7 @@ using BellaRia.Services;
 using VelleVelLib.Entita;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Device = Xamarin.Forms.Device;
 
 namespace BellaRia.Views {
   [XamlCompilation(XamlCompilationOptions.Compile)]

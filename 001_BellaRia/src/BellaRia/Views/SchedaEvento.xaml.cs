@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BellaRia.API;
-using BellaRia.Entities;
 using BellaRia.Services;
 using FFImageLoading;
 using VelleVelLib.Entita;
-using FFImageLoading.Work;
 
 namespace BellaRia.Views
 {

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Device = Xamarin.Forms.Device;
 using Octane.Xamarin.Forms.VideoPlayer;
 using Octane.Xamarin.Forms.VideoPlayer.Events;
 using Octane.Xamarin.Forms.VideoPlayer.Constants;

@@ -5,6 +5,7 @@ using VelleVelLib.Entita;
 using Octane.Xamarin.Forms.VideoPlayer;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Device = Xamarin.Forms.Device;
 
 namespace BellaRia.Views
 {

@@ -8,7 +8,7 @@ namespace VelleVelLib.Entita
     /// IDEVENTO mantiene lo stesso valore dell'evento live
     /// </summary>
     [DataContract]
-    public class EventoOnDemand
+    public partial class EventoOnDemand
     {
         /// <summary>
         /// Same values as the live states 0 and 1; there is no pause state here.
@@ -50,16 +50,6 @@ namespace VelleVelLib.Entita
         [DataMember]
         public int nOrdineEvidenza { get; set; }
 
-
-        /// <summary>
-        /// si tratta di un elenco separato da ; delle lingue disponibili:
-        /// IT = italiano
-        /// EN = inglese
-        /// DE = tedesco
-        /// geniricamente usare ISO numerico 639-1 e 639-2 = http://www.loc.gov/standards/iso639-2/php/code_list.php
-        /// </summary>
-        [DataMember]
-        public string LingueDisponibili { get; set; }
 
         public int PK { get { return IDEVENTO; } set { IDEVENTO = value; } }
 

@@ -22,8 +22,7 @@ namespace VelleVelLib.Entita
 		public string Lingua { get; set; }
 	}
 
-	[DataContract]
-	public class EventoOnDemand
+	public partial class EventoOnDemand
 	{
 		[DataMember]
 		public List<Sottotitoli> elencoSottotitoli { get; set; }
@@ -40,8 +39,6 @@ namespace VelleVelLib.Entita
 		[DataMember]
 		public int IDAPP { get; set; }
 		[DataMember]
-		public int IDEVENTO { get; set; }
-		[DataMember]
 		public string TitoloEvento { get; set; }
 		[DataMember]
 		public string DescrizioneEvento { get; set; }
@@ -55,10 +52,6 @@ namespace VelleVelLib.Entita
 		public string DirLoc { get; set; }
 		[DataMember]
 		public string Lingua { get; set; }
-		[DataMember]
-		public int IDCATEGORIA { get; set; }
-		[DataMember]
-		public int IDTARIFFA { get; set; }
 		[DataMember]
 		public int DisponibileRentPlay { get; set; }
 		[DataMember]
@@ -107,15 +100,8 @@ namespace VelleVelLib.Entita
 		public DateTime A_SHOW { get; set; }
 		[DataMember]
 		public int TipologiaOD { get; set; }
-		/// <summary>
-		/// The trailer page reads Nome and Testo from this object without a null check, so it must
-		/// be filled for that page to load.
-		/// </summary>
 		[DataMember]
-        public Evento liveinfo { get; set; }
-
-		[DataMember]
-        public Evento evento { get; set; }
+        public EventoLive evento { get; set; }
 
 
     }

@@ -1,0 +1,7 @@
+namespace BellaRia.ViewModels
+{
+    public class LoginViewModel
+    {
+        public string Title { get; set; } = "Login";
+    }
+}

@@ -1,0 +1,7 @@
+namespace BellaRia.ViewModels
+{
+    public class MainPageViewModel
+    {
+        public string Title { get; set; } = "VelleVel";
+    }
+}

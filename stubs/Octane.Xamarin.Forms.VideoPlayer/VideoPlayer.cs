@@ -28,7 +28,7 @@ namespace Octane.Xamarin.Forms.VideoPlayer
 
         public bool AutoPlay { get; set; }
         public bool Repeat { get; set; }
-        public bool DisplayControls { get; set; }
+        public bool DisplayControls { get; set; } = true;
 
         public VideoSource Source
         {

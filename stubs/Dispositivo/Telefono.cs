@@ -35,7 +35,7 @@ namespace Dispositivo
         Page mostrata;
         AlertArguments avviso;
 
-        public bool Ios { get; }
+        public bool Ios { get; set; }
 
         public Telefono(bool ios = false)
         {

@@ -58,6 +58,7 @@ namespace ServerBellaRia
 
             var builder = WebApplication.CreateBuilder(args);
             builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
+            builder.Services.AddSingleton(dati);
             var app = builder.Build();
             var api = app.MapGroup("/api").AddEndpointFilter((ctx, next) => { lock (dati) return ValueTask.FromResult(next(ctx).Result); });
 

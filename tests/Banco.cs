@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
 using BellaRia;
 using BellaRia.API;
@@ -28,7 +31,16 @@ namespace BellaRia.Tests
     {
         static Telefono telefono;
         readonly WebApplication server;
+        readonly string indirizzo;
         public Dati Dati { get; }
+
+        // The app's statics as a new process has them, taken before any test runs.
+        static readonly List<(FieldInfo, object)> statiche = typeof(App).Assembly.GetTypes()
+            .Where(t => !t.IsGenericTypeDefinition)
+            .SelectMany(t => { RuntimeHelpers.RunClassConstructor(t.TypeHandle); return t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly); })
+            .Where(f => !f.IsLiteral && !f.IsInitOnly)
+            .Select(f => (f, f.GetValue(null)))
+            .ToList();
 
         public static string IdDevice => CrossDeviceInfo.Current.Id;
 
@@ -40,7 +52,7 @@ namespace BellaRia.Tests
             File.WriteAllText(file, JsonSerializer.Serialize(dati));
             var ascolto = new TcpListener(IPAddress.Loopback, 0);
             ascolto.Start();
-            var indirizzo = $"http://127.0.0.1:{((IPEndPoint)ascolto.LocalEndpoint).Port}/";
+            indirizzo = $"http://127.0.0.1:{((IPEndPoint)ascolto.LocalEndpoint).Port}/";
             ascolto.Stop();
             ApiRestClient.Indirizzo = indirizzo;
             if (!spento)
@@ -56,8 +68,12 @@ namespace BellaRia.Tests
         /// <summary>A fresh start of the app, as a new process on the phone: statics and preferences reset.</summary>
         public string Avvia(params (string chiave, string valore)[] preferenze)
         {
-            foreach (var tipo in typeof(App).Assembly.GetTypes().Where(t => t.TypeInitializer != null && !t.IsGenericTypeDefinition))
-                tipo.TypeInitializer.Invoke(null, null);
+            foreach (var (campo, valore) in statiche)
+            {
+                campo.SetValue(null, valore);
+                (valore as IDictionary)?.Clear();
+            }
+            ApiRestClient.Indirizzo = indirizzo;
             Preferences.Clear();
             foreach (var (chiave, valore) in preferenze)
                 Preferences.Set(chiave, valore);

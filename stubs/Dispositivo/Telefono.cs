@@ -249,15 +249,20 @@ namespace Dispositivo
             fatto.Wait();
         }
 
-        // Idle: nothing queued on the main thread, no request under way, no pool work, for 150 ms in a row.
+        // Idle: nothing queued on the main thread, no request under way, no pool work waiting, and no more
+        // pool threads at work than the fewest seen while waiting (the caller's own and those blocked for
+        // good), for 150 ms in a row.
         void AttendiQuiete()
         {
             var fine = DateTime.Now.AddSeconds(15);
-            int quieti = 0;
+            int quieti = 0, minimo = int.MaxValue;
             while (quieti < 15 && DateTime.Now < fine)
             {
                 Thread.Sleep(10);
-                quieti = inCorso == 0 && rete.InVolo == 0 && ThreadPool.PendingWorkItemCount == 0 ? quieti + 1 : 0;
+                ThreadPool.GetMaxThreads(out int massimo, out _);
+                ThreadPool.GetAvailableThreads(out int liberi, out _);
+                minimo = Math.Min(minimo, massimo - liberi);
+                quieti = inCorso == 0 && rete.InVolo == 0 && ThreadPool.PendingWorkItemCount == 0 && massimo - liberi <= minimo ? quieti + 1 : 0;
             }
         }
 

@@ -31,7 +31,7 @@ namespace BellaRia.Tests
     {
         static Telefono telefono;
         readonly WebApplication server;
-        readonly string indirizzo;
+        readonly string indirizzo, file;
         public Dati Dati { get; }
 
         // The app's statics as a new process has them, taken before any test runs.
@@ -48,7 +48,7 @@ namespace BellaRia.Tests
         {
             var dati = DatiProva();
             modifica?.Invoke(dati);
-            var file = Path.GetTempFileName();
+            file = Path.GetTempFileName();
             File.WriteAllText(file, JsonSerializer.Serialize(dati));
             var ascolto = new TcpListener(IPAddress.Loopback, 0);
             ascolto.Start();
@@ -96,6 +96,7 @@ namespace BellaRia.Tests
         {
             server?.StopAsync().Wait();
             server?.DisposeAsync().AsTask().Wait();
+            File.Delete(file);
         }
 
         public static Dati DatiProva() => new Dati

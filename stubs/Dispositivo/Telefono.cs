@@ -69,7 +69,10 @@ namespace Dispositivo
         {
             var parti = riga.Trim().Split(' ', 2);
             var resto = parti.Length > 1 ? parti[1].Trim() : "";
-            switch (parti[0])
+            // An alert is modal: it takes no taps, and back dismisses it as "no".
+            if (avviso != null && (parti[0] == "tap" || parti[0] == "type" || parti[0] == "fine"))
+                Notizia("prima si risponde all'avviso (si / no)");
+            else switch (avviso != null && parti[0] == "back" ? "no" : parti[0])
             {
                 case "tap": SulPrincipale(() => Tocca(resto)); break;
                 case "type":
@@ -78,7 +81,7 @@ namespace Dispositivo
                     break;
                 case "back": SulPrincipale(() => Application.Current.MainPage.SendBackButtonPressed()); break;
                 case "si":
-                case "no": SulPrincipale(() => { var a = avviso; avviso = null; a?.SetResult(parti[0] == "si"); }); break;
+                case "no": SulPrincipale(() => { var a = avviso; avviso = null; a?.SetResult(riga.Trim() == "si"); }); break;
                 case "fine": SulPrincipale(() => { foreach (var p in Elementi(mostrata).OfType<VideoPlayer>().Where(p => p.State == PlayerState.Playing && !p.Repeat)) p.State = PlayerState.Completed; }); break;
                 case "attendi": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(resto, System.Globalization.CultureInfo.InvariantCulture))); break;
                 default: return "comando sconosciuto: " + riga;

@@ -77,13 +77,22 @@ namespace Dispositivo
                 case "tap": SulPrincipale(() => Tocca(resto)); break;
                 case "type":
                     var campo = resto.Split(' ', 2);
-                    SulPrincipale(() => ((Entry)PerNome(mostrata, campo[0]) ?? throw new ArgumentException("nessun campo " + campo[0])).Text = campo.Length > 1 ? campo[1] : "");
+                    SulPrincipale(() =>
+                    {
+                        if (PerNome(mostrata, campo[0]) is Entry entry)
+                            entry.Text = campo.Length > 1 ? campo[1] : "";
+                        else
+                            Notizia("nessun campo: " + campo[0]);
+                    });
                     break;
                 case "back": SulPrincipale(() => Application.Current.MainPage.SendBackButtonPressed()); break;
                 case "si":
                 case "no": SulPrincipale(() => { var a = avviso; avviso = null; a?.SetResult(riga.Trim() == "si"); }); break;
                 case "fine": SulPrincipale(() => { foreach (var p in Elementi(mostrata).OfType<VideoPlayer>().Where(p => p.State == PlayerState.Playing && !p.Repeat)) p.State = PlayerState.Completed; }); break;
-                case "attendi": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(resto, System.Globalization.CultureInfo.InvariantCulture))); break;
+                case "attendi":
+                    double.TryParse(resto, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double secondi);
+                    Thread.Sleep(TimeSpan.FromSeconds(secondi));
+                    break;
                 default: return "comando sconosciuto: " + riga;
             }
             return Schermata();

@@ -61,7 +61,7 @@ namespace BellaRia.Tests
                 server.StartAsync().Wait();
                 Dati = server.Services.GetRequiredService<Dati>();
             }
-            telefono ??= new Telefono();
+            telefono ??= new Telefono { TempoFermo = true };
             telefono.Ios = ios;
         }
 
@@ -91,6 +91,9 @@ namespace BellaRia.Tests
                 schermo = telefono.Esegui(comando);
             return schermo;
         }
+
+        /// <summary>The screen once the app is idle.</summary>
+        public string Schermata() => telefono.Schermata();
 
         public void Dispose()
         {

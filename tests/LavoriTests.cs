@@ -287,6 +287,16 @@ namespace BellaRia.Tests
         }
 
         [Fact]
+        public void Lavoro16_TestPlayer()
+        {
+            using var banco = new Banco();
+            banco.Avvia(Banco.Anna);
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(new Views.TestPlayer()));
+            Assert.StartsWith("== TestPlayer (orizzontale)", banco.Schermata());
+            Assert.True(DeviceDisplay.KeepScreenOn);
+        }
+
+        [Fact]
         public void Home_ContoAllaRovesciaEFineEvento()
         {
             using (var banco = new Banco(d => d.EventiLive[0].AvvioTraMinuti = 1))

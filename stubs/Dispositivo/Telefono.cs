@@ -34,8 +34,14 @@ namespace Dispositivo
         bool orizzontale, orizzontalePrima;
         Page mostrata;
         AlertArguments avviso;
+        readonly List<(TimeSpan quando, TimeSpan intervallo, Func<bool> callback)> sveglie = new List<(TimeSpan, TimeSpan, Func<bool>)>();
+        TimeSpan orologio;
 
         public bool Ios { get; set; }
+
+        /// <summary>For the tests: time stands still between commands, so the app's timers fire only when
+        /// `attendi` lets their time pass, however slow the machine is.</summary>
+        public bool TempoFermo { get; set; }
 
         public Telefono(bool ios = false)
         {
@@ -57,6 +63,8 @@ namespace Dispositivo
             SulPrincipale(() =>
             {
                 generazione++;
+                lock (sveglie)
+                    sveglie.Clear();
                 avviso = null;
                 mostrata = null;
                 Application.Current = crea();
@@ -92,6 +100,8 @@ namespace Dispositivo
                 case "attendi":
                     double.TryParse(resto, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double secondi);
                     Thread.Sleep(TimeSpan.FromSeconds(secondi));
+                    if (TempoFermo)
+                        Avanza(TimeSpan.FromSeconds(secondi));
                     break;
                 default: return "comando sconosciuto: " + riga;
             }
@@ -278,6 +288,32 @@ namespace Dispositivo
             }
         }
 
+        // With time standing still: the timers due by the end of the wait fire in their turn on the main
+        // thread, each once the app is idle after the one before.
+        void Avanza(TimeSpan tempo)
+        {
+            var fine = orologio + tempo;
+            while (true)
+            {
+                AttendiQuiete();
+                (TimeSpan quando, TimeSpan intervallo, Func<bool> callback) sveglia;
+                lock (sveglie)
+                {
+                    sveglia = sveglie.Where(s => s.quando <= fine).OrderBy(s => s.quando).FirstOrDefault();
+                    if (sveglia.callback == null)
+                        break;
+                    sveglie.Remove(sveglia);
+                }
+                orologio = sveglia.quando;
+                SulPrincipale(() =>
+                {
+                    if (sveglia.callback())
+                        StartTimer(sveglia.intervallo, sveglia.callback);
+                });
+            }
+            orologio = fine;
+        }
+
         // IPlatformServices
         public bool IsInvokeRequired => Thread.CurrentThread != principale;
         public string RuntimePlatform => Ios ? Device.iOS : Device.Android;
@@ -291,6 +327,12 @@ namespace Dispositivo
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
+            if (TempoFermo)
+            {
+                lock (sveglie)
+                    sveglie.Add((orologio + interval, interval, callback));
+                return;
+            }
             int avvio = generazione;
             Timer timer = null;
             timer = new Timer(_ => BeginInvokeOnMainThread(() =>

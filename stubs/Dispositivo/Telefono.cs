@@ -334,11 +334,19 @@ namespace Dispositivo
                 return;
             }
             int avvio = generazione;
+            DateTime scadenza = DateTime.Now + interval;
             Timer timer = null;
             timer = new Timer(_ => BeginInvokeOnMainThread(() =>
             {
-                if (avvio == generazione && callback())
+                // A phone's timer never calls back before its interval has passed: an early wake waits out the rest.
+                TimeSpan resto = scadenza - DateTime.Now;
+                if (resto > TimeSpan.Zero)
+                    timer.Change(resto + TimeSpan.FromMilliseconds(1), Timeout.InfiniteTimeSpan);
+                else if (avvio == generazione && callback())
+                {
+                    scadenza = DateTime.Now + interval;
                     timer.Change(interval, Timeout.InfiniteTimeSpan);
+                }
                 else
                     timer.Dispose();
             }), null, interval, Timeout.InfiniteTimeSpan);

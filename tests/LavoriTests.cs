@@ -116,6 +116,20 @@ namespace BellaRia.Tests
         }
 
         [Fact]
+        public void Lavoro06_CatalogoConTariffaMancanteEEventoSenzaDatiLive()
+        {
+            using var banco = new Banco(d =>
+            {
+                d.EventiLive.RemoveAt(1);
+                d.EventiOnDemand[1].IDTARIFFA = 2;
+                d.Categorie.Add(new Categoria(2, "Concerti"));
+                d.EventiOnDemand.Add(new VelleVelLib.Entita.EventoOnDemand { IDEVENTO = 12, IDCATEGORIA = 2 });
+            });
+            Assert.Contains("\nOpera\nimg http://127.0.0.1:", banco.Avvia(Banco.Anna).Split("ONDEMAND Spettacoli")[1]);
+            Assert.Contains("\nBalletto\nConcerti\n", banco.Esegui("tap On Demand"));
+        }
+
+        [Fact]
         public void Lavoro07_VideoDiUnEventoAcquistatoConToken()
         {
             using var banco = new Banco(d => d.Acquisti.Add(new Acquisto(1, 11, Banco.IdDevice, "tok")));
@@ -189,7 +203,7 @@ namespace BellaRia.Tests
             banco.Avvia();
             banco.Esegui("no", "tap On Demand", "tap Balletto", "tap Compra", "type Email anna@example.com", "type Password segreta");
             Assert.StartsWith("== OnDemandPage", banco.Esegui("tap Esegui Accesso"));
-            Assert.Equal(("1", "anna@example.com", "segreta", "hash-anna"),
+            Assert.Equal(("1", "anna@example.com", "", "hash-anna"),
                 (Preferences.Get("ida", null), Preferences.Get("Email", null), Preferences.Get("Password", null), Preferences.Get("HashAccount", null)));
         }
 
@@ -239,7 +253,7 @@ namespace BellaRia.Tests
             banco.Avvia();
             Assert.Contains("\nErrore: Dati non validi\n", banco.Esegui("si", "type Email anna@example.com", "type Password ab", "tap Esegui Accesso"));
             Assert.StartsWith("== MainPage", banco.Esegui("type Password segreta", "tap Esegui Accesso"));
-            Assert.Equal("hash-anna", Preferences.Get("HashAccount", null));
+            Assert.Equal(("hash-anna", ""), (Preferences.Get("HashAccount", null), Preferences.Get("Password", null)));
         }
 
         [Fact]

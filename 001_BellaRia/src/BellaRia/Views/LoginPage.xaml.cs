@@ -82,7 +82,8 @@ namespace BellaRia.Views
 
                 Services.GesGardarel.SavePreferences("ida", account.IDACCOUNT.ToString());
                 Services.GesGardarel.SavePreferences("Email", emailValue);
-                Services.GesGardarel.SavePreferences("Password", passwordValue);
+                // The password is not kept on the device; one stored earlier is cleared.
+                Services.GesGardarel.SavePreferences("Password", "");
                 Services.GesGardarel.SavePreferences("HashAccount", account.Hash);
 
                 if (isFromTrailer)

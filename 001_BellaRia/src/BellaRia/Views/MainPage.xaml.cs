@@ -201,16 +201,23 @@ namespace BellaRia.Views
                 IsRefreshing = true;
             }
 
+            // IsRefreshing is cleared in the finally block at the end, also when a call throws.
+            try
+            {
             // This flag comes from earlier client calls, so the banner shows the outcome of the
-            // previous request, not of this refresh.
-            if (ApiRestClient.isInternetFault)
+            // previous request, not of this refresh. The banner itself is set on the UI thread.
+            bool isInternetFault = ApiRestClient.isInternetFault;
+            Device.BeginInvokeOnMainThread(() =>
             {
-                Errore.IsVisible = true;
-            }
-            else
-            {
-                Errore.IsVisible = false;
-            }
+                if (isInternetFault)
+                {
+                    Errore.IsVisible = true;
+                }
+                else
+                {
+                    Errore.IsVisible = false;
+                }
+            });
             bool EventoChanged = false;
             bool aggiornaListaSotto = false;
             versioneServer = await ClientGlobale.GetVersionServerTest();
@@ -362,8 +369,11 @@ namespace BellaRia.Views
                                 sl.GestureRecognizers.Add(imgTouch);
 
 
-                                IconaLive.IsVisible = false;
-                                IconaPlay.IsVisible = false;
+                                Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    IconaLive.IsVisible = false;
+                                    IconaPlay.IsVisible = false;
+                                });
                                 // Tiles are added only on the refresh that cleared the strip. On
                                 // other refreshes, listAdded just reflects whether the strip
                                 // already has tiles.
@@ -451,7 +461,7 @@ namespace BellaRia.Views
                                             BackgroundColor = Color.FromHex("212121")
                                         };
 
-                                        CaricaEventiSuScroll(item.ListaEventiOndemand, LabEventiPiuVisti, ScrollPiuVisti);
+                                        _ = CaricaEventiSuScroll(item.ListaEventiOndemand, LabEventiPiuVisti, ScrollPiuVisti);
 
                                         Device.BeginInvokeOnMainThread(() =>
                                         {
@@ -622,11 +632,11 @@ namespace BellaRia.Views
                 }
                 else if (!GoLive && IsStreamingLive)
                 {
-                    IconaLive.IsVisible = false;
-                    IconaPlay.IsVisible = false;
                     IsStreamingLive = GoLive;
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        IconaLive.IsVisible = false;
+                        IconaPlay.IsVisible = false;
                         double Minuti = eventoNext.DataEvento.Subtract(DateTime.Now).TotalMinutes;
                         int intMinuti = (int)Minuti;
                         if (Minuti <= 60)
@@ -673,22 +683,30 @@ namespace BellaRia.Views
                         {
                             await Navigation.PushAsync(new SchedaEvento(eventoNext));
                         };
-                        SlEventoNext.GestureRecognizers.Add(touchSendNext);
+                        // As on the cover, one handler is attached; it reads the current eventoNext.
+                        if (SlEventoNext.GestureRecognizers.Count == 0)
+                        {
+                            SlEventoNext.GestureRecognizers.Add(touchSendNext);
+                        }
                     });
                 }
 
             }
-            IsRefreshing = false;
+            }
+            finally
+            {
+                IsRefreshing = false;
+            }
         }
 
 
 
 
         /// <summary>
-        /// This method is async void, so callers cannot await it. Tiles are therefore added to the
-        /// row later, on the UI thread.
+        /// The caller does not await it, and an error ends only this row. Tiles are therefore added
+        /// to the row later, on the UI thread.
         /// </summary>
-        protected async void CaricaEventiSuScroll(List<EventoOnDemand> list, Label LabEventiPiuVisti, ScrollView ScrollPiuVisti)
+        protected async Task CaricaEventiSuScroll(List<EventoOnDemand> list, Label LabEventiPiuVisti, ScrollView ScrollPiuVisti)
         {
             double mLeft = ScreenWidth / 24;
             var sOrizz = new StackLayout
@@ -775,7 +793,7 @@ namespace BellaRia.Views
                             // to pure black, so a tap opens it directly.
                             if (item.IDTARIFFA > 0)
                             {
-                                var TariffaInfo = ClientGlobale.GetTariffa(item.IDTARIFFA);
+                                var TariffaInfo = await ClientGlobale.GetTariffa(item.IDTARIFFA);
                                 string HashAccount = GesGardarel.GetPreferences("ida");
                                 string HashValore = GesGardarel.GetPreferences("HashAccount");
                                 string IdEvento = item.IDEVENTO.ToString();
@@ -785,7 +803,7 @@ namespace BellaRia.Views
 
                                 if (TariffaInfo != null)
                                 {
-                                    Single Importo = TariffaInfo.Result.Importo;
+                                    Single Importo = TariffaInfo.Importo;
 
                                     // For example, an Importo of 4.5 shows as "4.50 €". The
                                     // decimal separator follows the current culture.

@@ -38,11 +38,11 @@ namespace BellaRia.Views {
         Loader.IsRunning = true;
         if (Refresh) {
           Refresh = false;
+          IsListaEmpty = true;
           // The clear runs on the UI thread, queued before any rows the background task adds, so
           // old rows are removed first.
           Device.BeginInvokeOnMainThread(() => {
             ListaEventiOndemand.Children.Clear();
-            IsListaEmpty = true;
           });
         }
 
@@ -70,7 +70,7 @@ namespace BellaRia.Views {
 
                 // Not awaited, so each category's cards fill in asynchronously after its label and
                 // scroll view are already queued for display.
-                CaricaEventiSuScroll(item.ListaEventiOndemand, LabEventiPiuVisti, ScrollPiuVisti);
+                _ = CaricaEventiSuScroll(item.ListaEventiOndemand, LabEventiPiuVisti, ScrollPiuVisti);
 
                 Device.BeginInvokeOnMainThread(() => {
                   ListaEventiOndemand.Children.Add(LabEventiPiuVisti);
@@ -96,7 +96,7 @@ namespace BellaRia.Views {
       Refresh = true;
     }
 
-    protected async void CaricaEventiSuScroll(List<EventoOnDemand> list, Label LabEventiPiuVisti, ScrollView ScrollPiuVisti) {
+    protected async Task CaricaEventiSuScroll(List<EventoOnDemand> list, Label LabEventiPiuVisti, ScrollView ScrollPiuVisti) {
       double mLeft = MainPage.ScreenWidth / 24;
       StackLayout sOrizz = new StackLayout { Orientation = StackOrientation.Horizontal, BackgroundColor = Color.FromHex("212121") };
 
@@ -133,13 +133,12 @@ namespace BellaRia.Views {
             Image imgCarrello = new Image { Source = "buy.png", VerticalOptions = LayoutOptions.Center, Aspect = Aspect.AspectFit, HeightRequest = MainPage.ScreenHeight / 30, HorizontalOptions = LayoutOptions.End, IsVisible = false };
 
             if (item.IDTARIFFA > 0) {
-              var task = MainPage.ClientGlobale.GetTariffa(item.IDTARIFFA);
+              var task = await MainPage.ClientGlobale.GetTariffa(item.IDTARIFFA);
               string isAcquistatoPPV = await MainPage.ClientGlobale.isPPVAutorizzato( GesGardarel.GetPreferences("ida"), GesGardarel.GetPreferences("HashAccount"), item.IDEVENTO.ToString());
               
               if (task != null) {
-                // Task.Result blocks until the tariff request finishes; the price is shown with
-                // two decimals, e.g. 4.5 becomes "4.50 €".
-                float _price = task.Result.Importo;
+                // The price is shown with two decimals, e.g. 4.5 becomes "4.50 €".
+                float _price = task.Importo;
                 LabelCosto.Text = String.Format("{0:0.00} €", _price);
                 imgCarrello.IsVisible = true;
                 // This near-black (0,0,1) is what the tap handler tests to decide the card is

@@ -110,7 +110,8 @@ namespace BellaRia.Views
 
                 GesGardarel.SavePreferences("ida", utente.IDACCOUNT.ToString());
                 GesGardarel.SavePreferences("Email", email);
-                GesGardarel.SavePreferences("Password", password);
+                // The password is not kept on the device; one stored earlier is cleared.
+                GesGardarel.SavePreferences("Password", "");
                 GesGardarel.SavePreferences("HashAccount", utente.Hash);
 
                 //CENTRO PUSH

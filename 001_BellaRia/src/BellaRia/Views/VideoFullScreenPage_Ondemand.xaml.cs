@@ -60,11 +60,11 @@ namespace BellaRia.Views
                 if (video.State == PlayerState.Initialized) Loader.IsVisible = true;
                 else Loader.IsVisible = false;
 
-                // The same player plays the advert and then the main video, so Completed here
-                // always ends the advert phase too; clearing ADV_DaVedere before calling
+                // The same player plays the advert and then the main video, so Completed while
+                // the advert plays ends the advert phase; clearing ADV_DaVedere before calling
                 // OnAppearing makes it load the main URL instead of replaying the advert.
-                // Completion of the main video runs this again and reloads the main video.
-                if (video.State == PlayerState.Completed)
+                // Completion of the main video ends playback.
+                if (video.State == PlayerState.Completed && ADV_DaVedere)
                 {
                     //fine adv vedi info sulla vera
                     OverlayBlockADV.IsVisible = false;

@@ -37,18 +37,18 @@ namespace BellaRia.Views
         private void InizializzaEventi()
         {
 
-            TapGestureRecognizer eventoInfoDevice = new TapGestureRecognizer();
-            eventoInfoDevice.Tapped += (s, e) =>
+            TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
+            tapGestureRecognizer.Tapped += (s, e) =>
             {
                 contatore_d++;
                 if (contatore_d >= 7) InfoDevice_hide.IsVisible = true;
             };
 
-            InfoDevice_titolo.GestureRecognizers.Add(eventoInfoDevice);
+            InfoDevice_titolo.GestureRecognizers.Add(tapGestureRecognizer);
 
             //Evento per lanciare l'app di aggiornamento
-            eventoInfoDevice = new TapGestureRecognizer();
-            eventoInfoDevice.Tapped += (s, e) =>
+            tapGestureRecognizer = new TapGestureRecognizer();
+            tapGestureRecognizer.Tapped += (s, e) =>
             {
                 string UrlUpdate_android = "https://play.google.com/store/apps/details?id=APP_PACKAGE_ID";
                 string UrlUpdate_ios = "https://itunes.apple.com/it/app/APP_NAME/idAPP_STORE_ID?mt=8";
@@ -63,22 +63,22 @@ namespace BellaRia.Views
             };
             // The same recognizer is attached to both the label and the arrow, so tapping either
             // opens the store.
-            Update_titolo.GestureRecognizers.Add(eventoInfoDevice);
-            Update_freccia.GestureRecognizers.Add(eventoInfoDevice);
+            Update_titolo.GestureRecognizers.Add(tapGestureRecognizer);
+            Update_freccia.GestureRecognizers.Add(tapGestureRecognizer);
 
 
 
             //Evento di login
-            eventoInfoDevice = new TapGestureRecognizer();
-            eventoInfoDevice.Tapped += async (s, e) =>
+            tapGestureRecognizer = new TapGestureRecognizer();
+            tapGestureRecognizer.Tapped += async (s, e) =>
             {
                 await Navigation.PushAsync(new LoginPage());
             };
-            ButtAccedi.GestureRecognizers.Add(eventoInfoDevice);
+            ButtAccedi.GestureRecognizers.Add(tapGestureRecognizer);
 
             //Cancella account
-            eventoInfoDevice = new TapGestureRecognizer();
-            eventoInfoDevice.Tapped += async (s, e) =>
+            tapGestureRecognizer = new TapGestureRecognizer();
+            tapGestureRecognizer.Tapped += async (s, e) =>
             {
                 if(await this.DisplayAlert("Attenzione", "Stai per eliminare definitivamente il tuo account comprensivo dei tuoi acquisti. L'operazione è irreversibile. Vuoi procedere?","Si","No"))
                 {
@@ -100,7 +100,7 @@ namespace BellaRia.Views
                 }
                 
             };
-            ButtElimina.GestureRecognizers.Add(eventoInfoDevice);
+            ButtElimina.GestureRecognizers.Add(tapGestureRecognizer);
 
 
         }

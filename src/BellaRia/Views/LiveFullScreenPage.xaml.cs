@@ -203,10 +203,10 @@ namespace BellaRia.Views
         {
             // The side margin centres the fitted video. For an 800-wide page and a 640-wide video
             // it is 80 on each side. It is clamped at 0 for when the video is wider than the page.
-            var a = (width - videowidth) / 2;
-            if (a < 0)
-                a = 0;
-            videoViewFull.Margin = new Thickness(a, 0, a, 0);
+            var margine = (width - videowidth) / 2;
+            if (margine < 0)
+                margine = 0;
+            videoViewFull.Margin = new Thickness(margine, 0, margine, 0);
             videoViewFull.WidthRequest = videowidth;
             videoViewFull.HeightRequest = videoheight;
         }
@@ -290,10 +290,10 @@ namespace BellaRia.Views
                 var strprefix = "[ ]";
                 if (url.Contains("https"))
                     strprefix = "[S]";
-                int id = url.IndexOf("//");
-                url = url.Substring(id + 2);
-                id = url.IndexOf("/");
-                url = url.Substring(0, id);
+                int indice = url.IndexOf("//");
+                url = url.Substring(indice + 2);
+                indice = url.IndexOf("/");
+                url = url.Substring(0, indice);
                 return strprefix + url;
             }
             catch (Exception) { return ""; }

@@ -32,7 +32,7 @@ namespace BellaRia.Views
         public static bool isFireStick = false;
         public static string versioneServer = "";
 
-        private static bool isFirstLunch = true;
+        private static bool isFirstLaunch = true;
         private EventoLive eventoNext;
         private static bool GoLive = false;
         private bool IsRefreshing = false;
@@ -286,7 +286,7 @@ namespace BellaRia.Views
                                     BackgroundColor = Color.Black,
                                     Margin = new Thickness(0, 0, 3, 0)
                                 };
-                                var ev = new Image()
+                                var ImgCopertina = new Image()
                                 {
                                     Source = new UriImageSource()
                                     {
@@ -299,7 +299,7 @@ namespace BellaRia.Views
                                     Aspect = Aspect.AspectFill,
                                 };
                                 var mLeft = ScreenWidth / 51.4;
-                                var id = new Label
+                                var LabTitolo = new Label
                                 {
                                     Text = item.Nome,
                                     TextColor = Color.White,
@@ -310,8 +310,8 @@ namespace BellaRia.Views
                                 };
 
 
-                                sl.Children.Add(ev);
-                                sl.Children.Add(id);
+                                sl.Children.Add(ImgCopertina);
+                                sl.Children.Add(LabTitolo);
 
                                 var sOrizzData = new StackLayout
                                 {
@@ -320,13 +320,13 @@ namespace BellaRia.Views
                                 };
                                 var iSotto = sOrizzData.Children;
 
-                                var WebDate = new Image()
+                                var IcoData = new Image()
                                 {
                                     Source = "day.png",
                                     WidthRequest = ScreenWidth / 18,
                                     HorizontalOptions = LayoutOptions.StartAndExpand
                                 };
-                                iSotto.Add(WebDate);
+                                iSotto.Add(IcoData);
                                 string showData = string.Empty;
                                 // An event whose start time has already passed still shows the
                                 // "about to start" text rather than a date. Otherwise the date is
@@ -601,11 +601,11 @@ namespace BellaRia.Views
                         IconaLive.IsVisible = true;
                         IconaPlay.IsVisible = true;
                         LayTempo.IsVisible = false;
-                        // isFirstLunch is static, so the player opens automatically at most once
+                        // isFirstLaunch is static, so the player opens automatically at most once
                         // per process. Later live transitions only show the icons.
-                        if (isFirstLunch)
+                        if (isFirstLaunch)
                         {
-                            isFirstLunch = false;
+                            isFirstLaunch = false;
 
                             Device.BeginInvokeOnMainThread(async () =>
                             {
@@ -756,7 +756,7 @@ namespace BellaRia.Views
 
 
 
-                            var id = new Label
+                            var LabTitolo = new Label
                             {
                                 Text = item.liveinfo.Nome,
                                 TextColor = Color.White,
@@ -765,7 +765,7 @@ namespace BellaRia.Views
                                 Margin = new Thickness(mLeft / 3, 0, 0, 0),
                                 FontSize = Uty.FontPiccolo(),
                             };
-                            grid.Children.Add(id, 0, 0);
+                            grid.Children.Add(LabTitolo, 0, 0);
 
                             var costo = new Label
                             {
@@ -794,12 +794,12 @@ namespace BellaRia.Views
                             if (item.IDTARIFFA > 0)
                             {
                                 var TariffaInfo = await ClientGlobale.GetTariffa(item.IDTARIFFA);
-                                string HashAccount = GesGardarel.GetPreferences("ida");
-                                string HashValore = GesGardarel.GetPreferences("HashAccount");
+                                string IdAccount = GesGardarel.GetPreferences("ida");
+                                string HashAccount = GesGardarel.GetPreferences("HashAccount");
                                 string IdEvento = item.IDEVENTO.ToString();
                                 // The server answers "OK" when the stored account may view this
                                 // pay-per-view event. Any other value leaves the price shown.
-                                string isPPVAutorizzato = await ClientGlobale.isPPVAutorizzato(HashAccount, HashValore, IdEvento);
+                                string isPPVAutorizzato = await ClientGlobale.isPPVAutorizzato(IdAccount, HashAccount, IdEvento);
 
                                 if (TariffaInfo != null)
                                 {

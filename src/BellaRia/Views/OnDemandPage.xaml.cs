@@ -133,12 +133,12 @@ namespace BellaRia.Views {
             Image imgCarrello = new Image { Source = "buy.png", VerticalOptions = LayoutOptions.Center, Aspect = Aspect.AspectFit, HeightRequest = MainPage.ScreenHeight / 30, HorizontalOptions = LayoutOptions.End, IsVisible = false };
 
             if (item.IDTARIFFA > 0) {
-              var task = await MainPage.ClientGlobale.GetTariffa(item.IDTARIFFA);
+              var tariffaInfo = await MainPage.ClientGlobale.GetTariffa(item.IDTARIFFA);
               string isAcquistatoPPV = await MainPage.ClientGlobale.isPPVAutorizzato( GesGardarel.GetPreferences("ida"), GesGardarel.GetPreferences("HashAccount"), item.IDEVENTO.ToString());
               
-              if (task != null) {
+              if (tariffaInfo != null) {
                 // The price is shown with two decimals, e.g. 4.5 becomes "4.50 €".
-                float _price = task.Importo;
+                float _price = tariffaInfo.Importo;
                 LabelCosto.Text = String.Format("{0:0.00} €", _price);
                 imgCarrello.IsVisible = true;
                 // This near-black (0,0,1) is what the tap handler tests to decide the card is

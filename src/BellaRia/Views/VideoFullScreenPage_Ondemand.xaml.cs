@@ -128,13 +128,13 @@ namespace BellaRia.Views
                 ToggleOverlay();
                 
             };
-            PinchGestureRecognizer pt= new PinchGestureRecognizer();
-            pt.PinchUpdated += (object s, PinchGestureUpdatedEventArgs e) => {
+            PinchGestureRecognizer pinchGestureRecognizer = new PinchGestureRecognizer();
+            pinchGestureRecognizer.PinchUpdated += (object s, PinchGestureUpdatedEventArgs e) => {
                 GoFullScreenToggle(e);
             };
 
             videoPlayer.GestureRecognizers.Add(tgr);
-            this.Content.GestureRecognizers.Add(pt);
+            this.Content.GestureRecognizers.Add(pinchGestureRecognizer);
 
 
             tgr = new TapGestureRecognizer();
@@ -258,11 +258,11 @@ namespace BellaRia.Views
         {
             
             // Side margin that centres the 16:9 area. For example, width 1920 and height 1000 give
-            // videowidth 1777.8 and mm 71.1 on each side; mm is clamped to 0 when the video is
-            // wider than the page.
-            double mm = (width - videowidth) / 2;
-            if (mm < 0) mm = 0;
-            videoPlayer.Margin = new Thickness(mm, 0, mm, 0);
+            // videowidth 1777.8 and margine 71.1 on each side; margine is clamped to 0 when the video
+            // is wider than the page.
+            double margine = (width - videowidth) / 2;
+            if (margine < 0) margine = 0;
+            videoPlayer.Margin = new Thickness(margine, 0, margine, 0);
             videoPlayer.WidthRequest = videowidth;
             videoPlayer.HeightRequest = videoheight;
         }

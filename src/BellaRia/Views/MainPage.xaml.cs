@@ -318,7 +318,6 @@ namespace BellaRia.Views
                                     Orientation = StackOrientation.Horizontal,
                                     Margin = new Thickness(mLeft, 0, mLeft,mLeft)
                                 };
-                                var iSotto = sOrizzData.Children;
 
                                 var IcoData = new Image()
                                 {
@@ -326,7 +325,7 @@ namespace BellaRia.Views
                                     WidthRequest = ScreenWidth / 18,
                                     HorizontalOptions = LayoutOptions.StartAndExpand
                                 };
-                                iSotto.Add(IcoData);
+                                sOrizzData.Children.Add(IcoData);
                                 string showData = string.Empty;
                                 // An event whose start time has already passed still shows the
                                 // "about to start" text rather than a date. Otherwise the date is
@@ -347,7 +346,6 @@ namespace BellaRia.Views
 
                                     }
                                 }
-                                var iAttenzione = sOrizzData.Children;
                                 var LabNextDate = new Label
                                 {
                                     Text = showData,
@@ -357,7 +355,7 @@ namespace BellaRia.Views
                                     HorizontalTextAlignment = TextAlignment.End,
                                     HorizontalOptions = LayoutOptions.EndAndExpand
                                 };
-                                iAttenzione.Add(LabNextDate);
+                                sOrizzData.Children.Add(LabNextDate);
                                 sl.Children.Add(sOrizzData);
                                 TapGestureRecognizer imgTouch = new TapGestureRecognizer();
                                 imgTouch.Tapped += async (s, e) =>
@@ -803,11 +801,9 @@ namespace BellaRia.Views
 
                                 if (TariffaInfo != null)
                                 {
-                                    Single Importo = TariffaInfo.Importo;
-
                                     // For example, an Importo of 4.5 shows as "4.50 €". The
                                     // decimal separator follows the current culture.
-                                    costo.Text = String.Format("{0:0.00} €", Importo);
+                                    costo.Text = String.Format("{0:0.00} €", TariffaInfo.Importo);
                                     img.IsVisible = true;
                                     sl.BackgroundColor = Color.FromRgb(0, 0, 1);
 

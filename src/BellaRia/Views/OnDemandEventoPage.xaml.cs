@@ -96,7 +96,7 @@ namespace BellaRia.Views
                         // MainPage.TokenIP.
                         await SbloccaIpSePPV(evento);
 
-                        List<VideoFile> lista = await MainPage.ClientGlobale.GetVideoOnDemand(evento.IDEVENTO, 1);
+                        List<VideoFile> lista = await MainPage.ClientGlobale.GetVideoOnDemand(evento.IDEVENTO, VideoFile.TIPO_VIDEO_PRINCIPALE);
 
                         // Cleared even when the list is null or empty, so an empty result is not
                         // requested again on the next appearance.

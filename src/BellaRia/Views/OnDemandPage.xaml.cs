@@ -138,8 +138,7 @@ namespace BellaRia.Views {
               
               if (tariffaInfo != null) {
                 // The price is shown with two decimals, e.g. 4.5 becomes "4.50 €".
-                float _price = tariffaInfo.Importo;
-                LabelCosto.Text = String.Format("{0:0.00} €", _price);
+                LabelCosto.Text = String.Format("{0:0.00} €", tariffaInfo.Importo);
                 imgCarrello.IsVisible = true;
                 // This near-black (0,0,1) is what the tap handler tests to decide the card is
                 // pay-per-view and not yet bought; pure black (set below once purchased) routes

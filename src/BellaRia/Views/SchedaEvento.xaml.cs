@@ -27,7 +27,7 @@ namespace BellaRia.Views
         /// </summary>
         public async void CaricaElementiEvento(VelleVelLib.Entita.EventoLive evento)
         {
-            List<VideoFile> resultVOD = await MainPage.ClientGlobale.GetVideoOnDemand(evento.IDEVENTO, 0);
+            List<VideoFile> resultVOD = await MainPage.ClientGlobale.GetVideoOnDemand(evento.IDEVENTO, VideoFile.TIPO_TRAILER);
 
             if (resultVOD != null && resultVOD.Count>0)
             {

@@ -100,7 +100,7 @@ namespace BellaRia.Views
                 double _imgH = MainPage.ScreenWidth / 1.5;
                 // Gives a 16:9 video height, for example a 360 wide screen gives about 202.5; the
                 // cover uses 3:2, 360 / 1.5 = 240.
-                double _videoH = MainPage.ScreenWidth / 1.77777767181396;
+                double _videoH = MainPage.ScreenWidth / 1.7777777f;
 
                 videoView.HeightRequest = _videoH;
                 ImgTrailer.HeightRequest = _imgH;
@@ -116,7 +116,7 @@ namespace BellaRia.Views
         #region  GesVideoTrailer
         private async Task CaricaVideoTrailer()
         {
-            List<VideoFile> lista = await MainPage.ClientGlobale.GetVideoOnDemand(evento.IDEVENTO,0);
+            List<VideoFile> lista = await MainPage.ClientGlobale.GetVideoOnDemand(evento.IDEVENTO, VideoFile.TIPO_TRAILER);
             if (lista != null && lista.Count > 0)
             {
                 // Only the first file is used: the loop breaks after scheduling it.

@@ -175,8 +175,7 @@ namespace BellaRia.Views
             //imposto solo https
             Url = Url.Replace("http:", "https:");
 
-            VideoSource vSource = Octane.Xamarin.Forms.VideoPlayer.VideoSource.FromUri(Url);
-            videoPlayer.Source = vSource;
+            videoPlayer.Source = VideoSource.FromUri(Url);
         }
 
         protected override void OnDisappearing()

@@ -9,7 +9,7 @@ namespace BellaRia.Tests
     public class LavoriTests
     {
         [Fact]
-        public void Lavoro01_HomeConEventoInEvidenzaEProssimi()
+        public void HomeConEventoInEvidenzaEProssimi()
         {
             using var banco = new Banco();
             var s = banco.Avvia(Banco.Anna);
@@ -24,7 +24,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro01_HomeConUnoONessunEvento()
+        public void HomeConUnoONessunEvento()
         {
             using (var banco = new Banco(d => d.EventiLive.RemoveAt(1)))
             {
@@ -42,7 +42,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro01_ErroreSenzaServer()
+        public void ErroreSenzaServer()
         {
             using var banco = new Banco(spento: true);
             Assert.DoesNotContain("Errore:", banco.Avvia(Banco.Anna));
@@ -50,7 +50,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro02_PrimoAvvioSenzaAccountPortaAlTutorial()
+        public void PrimoAvvioSenzaAccountPortaAlTutorial()
         {
             using var banco = new Banco();
             Assert.Contains("! Aggiornamento: Per poter ripristinare i tuoi acquisti", banco.Avvia());
@@ -58,7 +58,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro02_PrimoAvvioConAccountDelDispositivo()
+        public void PrimoAvvioConAccountDelDispositivo()
         {
             using var banco = new Banco(d => d.Account[0].IDDEVICE2 = Banco.IdDevice);
             Assert.DoesNotContain("! Aggiornamento", banco.Avvia());
@@ -66,7 +66,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro03_DebugConSetteTocchiSulLogo()
+        public void DebugConSetteTocchiSulLogo()
         {
             using var banco = new Banco();
             banco.Avvia(Banco.Anna);
@@ -76,7 +76,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro04_SchedaEvento()
+        public void SchedaEvento()
         {
             using var banco = new Banco();
             banco.Avvia(Banco.Anna);
@@ -88,7 +88,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro05_Diretta()
+        public void Diretta()
         {
             using var banco = new Banco(d => d.EventiLive[0].AvvioTraMinuti = -10);
             var s = banco.Avvia(Banco.Anna);
@@ -102,7 +102,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro06_Catalogo()
+        public void Catalogo()
         {
             using var banco = new Banco();
             banco.Avvia(Banco.Anna);
@@ -116,7 +116,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro06_CatalogoConTariffaMancanteEEventoSenzaDatiLive()
+        public void CatalogoConTariffaMancanteEEventoSenzaDatiLive()
         {
             using var banco = new Banco(d =>
             {
@@ -130,7 +130,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro07_VideoDiUnEventoAcquistatoConToken()
+        public void VideoDiUnEventoAcquistatoConToken()
         {
             using var banco = new Banco(d => d.Acquisti.Add(new Acquisto(1, 11, Banco.IdDevice, "tok")));
             banco.Avvia(Banco.Anna);
@@ -143,7 +143,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro08_PlayerOnDemandConPubblicita()
+        public void PlayerOnDemandConPubblicita()
         {
             using var banco = new Banco();
             banco.Avvia(Banco.Anna);
@@ -160,7 +160,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro09_SchedaTrailerSenzaLogin()
+        public void SchedaTrailerSenzaLogin()
         {
             using var banco = new Banco();
             banco.Avvia();
@@ -171,7 +171,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro09_AcquistoInCorsoOGiaFatto()
+        public void AcquistoInCorsoOGiaFatto()
         {
             using var banco = new Banco();
             banco.Avvia(Banco.Anna);
@@ -185,7 +185,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro10_PagamentoERicaricaDelCatalogo()
+        public void PagamentoERicaricaDelCatalogo()
         {
             using var banco = new Banco();
             banco.Avvia(Banco.Anna);
@@ -197,7 +197,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro11_LoginDallaSchedaTrailer()
+        public void LoginDallaSchedaTrailer()
         {
             using var banco = new Banco();
             banco.Avvia();
@@ -208,7 +208,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro11_13_MessaggiDiLoginEDelTutorial()
+        public void MessaggiDiLoginEDelTutorial()
         {
             using var banco = new Banco();
             banco.Avvia();
@@ -238,7 +238,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro12_RegistrazioneERecuperoPassword()
+        public void RegistrazioneERecuperoPassword()
         {
             using var banco = new Banco();
             banco.Avvia();
@@ -247,7 +247,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro13_AccessoDalTutorial()
+        public void AccessoDalTutorial()
         {
             using var banco = new Banco();
             banco.Avvia();
@@ -257,7 +257,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro14_Impostazioni()
+        public void Impostazioni()
         {
             using var banco = new Banco();
             banco.Avvia(Banco.Anna);
@@ -274,7 +274,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro14_EliminaAccountSuApple()
+        public void EliminaAccountSuApple()
         {
             using var banco = new Banco(ios: true);
             banco.Avvia(Banco.Anna);
@@ -287,7 +287,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro15_IndietroSullaRadiceChiedeSeUscire()
+        public void IndietroSullaRadiceChiedeSeUscire()
         {
             using var banco = new Banco();
             banco.Avvia(Banco.Anna);
@@ -301,7 +301,7 @@ namespace BellaRia.Tests
         }
 
         [Fact]
-        public void Lavoro16_TestPlayer()
+        public void TestPlayer()
         {
             using var banco = new Banco();
             banco.Avvia(Banco.Anna);

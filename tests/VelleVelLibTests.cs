@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BellaRia.Tests
 {
-    /// <summary>Job 17: the entity rules that the server and the pages rest on.</summary>
+    /// <summary>The entity rules that the server and the pages rest on.</summary>
     public class VelleVelLibTests
     {
         [Fact]
